@@ -66,31 +66,31 @@ internal unsafe class Module1
     [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
     public static extern void free(void* memory);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("mfc140.dll")]
     [SuppressUnmanagedCodeSecurity]
     public static extern void AfxThrowInvalidArgException();
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("mfc140.dll")]
     [SuppressUnmanagedCodeSecurity]
     public static extern void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("mfc140.dll")]
     [SuppressUnmanagedCodeSecurity]
     public static extern void SetAtGrow(CStringArray* array, int nIndex, NativeHandle* newElement);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("mfc140.dll")]
     [SuppressUnmanagedCodeSecurity]
     public static extern int StringCompare(NativeHandle* str, sbyte* psz);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("mfc140.dll")]
     [SuppressUnmanagedCodeSecurity]
     public static extern sbyte* GetStringPointer(SimpleStringBase* str);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("mfc140.dll")]
     [SuppressUnmanagedCodeSecurity]
     public static extern int WndMessageBox(CWnd* window, sbyte* lpszText, sbyte* lpszCaption, uint nType);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("mfc140.dll")]
     [SuppressUnmanagedCodeSecurity]
     public static extern int CreateDialog(CDialog* dialog, sbyte* lpszTemplateName, CWnd* pParentWnd);
 

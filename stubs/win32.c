@@ -1,6 +1,8 @@
-/* Stand-in for the Windows host of Module1 on Linux: the few kernel32 and msvcrt calls that it
-   makes. Not Windows: built as kernel32.dll.so, user32.dll.so, msvcrt.dll.so and mfc140.dll.so
-   by Win32Stub.targets. strrchr and free come from the C library that this file links. */
+/* Stand-in for the Windows host of Module1 on Linux: the few kernel32, msvcrt, user32 and MFC
+   calls that it makes. Not Windows or MFC; its windows are small records of its own. Built as
+   kernel32.dll.so, user32.dll.so, msvcrt.dll.so and mfc140.dll.so by Win32Stub.targets. strrchr
+   and free come from the C library that this file links. */
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
@@ -46,4 +48,102 @@ int lstrlenA(const char *lpString)
 char *_strdup(const char *source)
 {
     return strdup(source);
+}
+
+#define PBM_SETRANGE 0x0401
+#define PBM_SETPOS 0x0402
+#define PBM_SETSTEP 0x0404
+#define PBM_STEPIT 0x0405
+#define BM_GETCHECK 0x00F0
+#define BM_SETCHECK 0x00F1
+#define WINDOW_HANDLE_OFFSET 32
+
+/* A window: a window handle points to one */
+struct window
+{
+    int id, enabled, check;
+    int low, high, step, pos;
+};
+
+static struct window *new_window(int id)
+{
+    struct window *w = calloc(1, sizeof *w);
+    w->id = id;
+    w->enabled = 1;
+    w->high = 100;
+    w->step = 10;
+    return w;
+}
+
+int SendMessageA(struct window *w, unsigned msg, unsigned wParam, int lParam)
+{
+    int previous;
+    switch (msg)
+    {
+    case PBM_SETRANGE:
+        previous = (w->high << 16) | (w->low & 0xFFFF);
+        w->low = (short)(lParam & 0xFFFF);
+        w->high = (short)((unsigned)lParam >> 16);
+        return previous;
+    case PBM_SETPOS:
+        previous = w->pos;
+        w->pos = (int)wParam < w->low ? w->low : (int)wParam > w->high ? w->high : (int)wParam;
+        return previous;
+    case PBM_SETSTEP:
+        previous = w->step;
+        w->step = (int)wParam;
+        return previous;
+    case PBM_STEPIT:
+        previous = w->pos;
+        w->pos += w->step;
+        if (w->pos > w->high)
+            w->pos = w->low;
+        return previous;
+    case BM_SETCHECK:
+        w->check = (int)wParam;
+        return 0;
+    case BM_GETCHECK:
+        return w->check;
+    }
+    return 0;
+}
+
+int EnableWindow(struct window *w, int bEnable)
+{
+    int wasDisabled = !w->enabled;
+    w->enabled = bEnable != 0;
+    return wasDisabled;
+}
+
+int IsWindowEnabled(struct window *w)
+{
+    return w->enabled;
+}
+
+int GetDlgCtrlID(struct window *w)
+{
+    return w->id;
+}
+
+/* MFC: the window's handle is stored at Module1's WindowHandleOffset of a CWnd */
+int CreateDialog(char *dialog, const char *lpszTemplateName, void *pParentWnd)
+{
+    *(struct window **)(dialog + WINDOW_HANDLE_OFFSET) = new_window(0);
+    return 1;
+}
+
+void DDX_Control(void *pDX, int nIDC, char *rControl)
+{
+    struct window **handle = (struct window **)(rControl + WINDOW_HANDLE_OFFSET);
+    if (!*handle)
+        *handle = new_window(nIDC);
+}
+
+/* Prints the box and answers with its first button */
+int WndMessageBox(void *window, const char *lpszText, const char *lpszCaption, unsigned nType)
+{
+    static const int firstButton[] = { 1, 1, 3, 6, 6, 4 }; /* IDOK, IDOK, IDABORT, IDYES, IDYES, IDRETRY */
+    printf("%s: %s\n", lpszCaption ? lpszCaption : "", lpszText);
+    fflush(stdout);
+    return (nType & 0xF) < 6 ? firstButton[nType & 0xF] : 1;
 }

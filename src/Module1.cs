@@ -228,7 +228,7 @@ internal unsafe class Module1
 
     internal static bool StringEqualsSz(NativeHandle* str1, sbyte* psz2)
     {
-        return StringCompare(str1, psz2) != 0;
+        return StringCompare(str1, psz2) == 0;
     }
 
     internal static int CreateDialog(CDialog* p, uint nIDTemplate, CWnd* pParentWnd)

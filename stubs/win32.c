@@ -5,6 +5,8 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <stdint.h>
+#include <sys/mman.h>
 #include <sys/stat.h>
 
 #define INVALID_FILE_ATTRIBUTES 0xFFFFFFFFu
@@ -146,4 +148,83 @@ int WndMessageBox(void *window, const char *lpszText, const char *lpszCaption, u
     printf("%s: %s\n", lpszCaption ? lpszCaption : "", lpszText);
     fflush(stdout);
     return (nType & 0xF) < 6 ? firstButton[nType & 0xF] : 1;
+}
+
+#define LOW_MEMORY_SIZE (16 << 20)
+
+/* Memory below 2 GB, whose addresses fit the 4-byte fields of x86 MFC objects. Taken in order
+   from one mapping and never given back. */
+static void *low_alloc(size_t size)
+{
+    static char *next, *end;
+    char *block;
+    if (!next)
+    {
+        next = mmap((void *)0x10000000, LOW_MEMORY_SIZE, PROT_READ | PROT_WRITE,
+                    MAP_PRIVATE | MAP_ANONYMOUS | MAP_NORESERVE, -1, 0);
+        if (next == MAP_FAILED || (uintptr_t)next + LOW_MEMORY_SIZE > 0x80000000u)
+        {
+            fputs("stand-in: no memory below 2 GB for MFC strings\n", stderr);
+            exit(1);
+        }
+        end = next + LOW_MEMORY_SIZE;
+    }
+    size = (size + 7) & ~(size_t)7;
+    if (size > (size_t)(end - next))
+    {
+        fputs("stand-in: out of memory below 2 GB\n", stderr);
+        exit(1);
+    }
+    block = next;
+    next += size;
+    return block;
+}
+
+/* A CString: 4 bytes that hold the address of its text */
+static unsigned new_string(const char *text)
+{
+    char *copy = low_alloc(strlen(text) + 1);
+    strcpy(copy, text);
+    return (unsigned)(uintptr_t)copy;
+}
+
+/* Stands in for MFC's CString constructor from a C string */
+void ConstructString(unsigned *str, const char *psz)
+{
+    *str = new_string(psz);
+}
+
+const char *GetStringPointer(const unsigned *str)
+{
+    return (const char *)(uintptr_t)*str;
+}
+
+int StringCompare(const unsigned *str, const char *psz)
+{
+    return strcmp(GetStringPointer(str), psz);
+}
+
+/* x86 CStringArray: vtable, data, size, max size, grow-by; 4 bytes each */
+void SetAtGrow(unsigned *array, int nIndex, const unsigned *newElement)
+{
+    unsigned *data = (unsigned *)(uintptr_t)array[1], max, i;
+    if ((unsigned)nIndex >= array[3])
+    {
+        max = nIndex + 1 + array[3];
+        data = low_alloc(max * sizeof *data);
+        memcpy(data, (void *)(uintptr_t)array[1], array[2] * sizeof *data);
+        array[1] = (unsigned)(uintptr_t)data;
+        array[3] = max;
+    }
+    for (i = array[2]; i < (unsigned)nIndex; i++)
+        data[i] = new_string("");
+    if ((unsigned)nIndex >= array[2])
+        array[2] = nIndex + 1;
+    data[nIndex] = new_string(GetStringPointer(newElement));
+}
+
+/* MFC throws a C++ exception here, which cannot cross into .NET: the caller goes on */
+void AfxThrowInvalidArgException(void)
+{
+    fputs("invalid argument\n", stderr);
 }

@@ -22,6 +22,7 @@ public unsafe class FolderTests
 
         File.WriteAllText(Path.Combine(root, "file"), "");
         Assert.False(Module1.EnsureDirectoryExists(Sz(root + "\\file")));
+        Assert.False(Module1.EnsureDirectoryExists(Sz(root + "\\file\\sub")));
         Assert.False(Module1.EnsureDirectoryExists(Sz("")));
     }
 

@@ -8,7 +8,7 @@ internal static unsafe class Program
 {
     // Stands in for the CString constructor that the program calls
     [DllImport("mfc140.dll")]
-    private static extern void ConstructString(NativeHandle* str, sbyte* psz);
+    private static extern void ConstructString(CString* str, sbyte* psz);
 
     private static sbyte* Sz(string s)
     {
@@ -35,7 +35,7 @@ internal static unsafe class Program
         CStringArray names = default;
         for (int i = 1; i < args.Length; i++)
         {
-            NativeHandle name;
+            CString name;
             ConstructString(&name, Sz(args[i]));
             Console.WriteLine("AddStringArrayElement " + args[i] + ": " + Module1.AddStringArrayElement(&names, &name));
         }
@@ -46,7 +46,7 @@ internal static unsafe class Program
         int ready = 0;
         for (int i = 0; i < count; i++)
         {
-            NativeHandle* name = Module1.GetStringArrayElementAt(&names, i);
+            CString* name = Module1.GetStringArrayElementAt(&names, i);
             string path = args[0] + "\\" + new string(Module1.GetStringPointer((SimpleStringBase*)name));
             bool made = Module1.EnsureParentDirectory(Sz(path));
             ready += made ? 1 : 0;

@@ -76,11 +76,11 @@ internal unsafe class Module1
 
     [DllImport("mfc140.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void SetAtGrow(CStringArray* array, int nIndex, NativeHandle* newElement);
+    public static extern void SetAtGrow(CStringArray* array, int nIndex, CString* newElement);
 
     [DllImport("mfc140.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int StringCompare(NativeHandle* str, sbyte* psz);
+    public static extern int StringCompare(CString* str, sbyte* psz);
 
     [DllImport("mfc140.dll")]
     [SuppressUnmanagedCodeSecurity]
@@ -109,7 +109,7 @@ internal unsafe class Module1
         return p;
     }
 
-    internal static NativeHandle* GetStringArrayElementAt(CStringArray* p, int nIndex)
+    internal static CString* GetStringArrayElementAt(CStringArray* p, int nIndex)
     {
         // An index is valid only from 0 up to, but not including, the stored size. Anything else
         // goes to AfxThrowInvalidArgException, and the null return is reached only if that call
@@ -118,7 +118,7 @@ internal unsafe class Module1
         {
             // The element address is the data pointer plus index times 4, which assumes 4-byte
             // pointers. For example, index 3 gives data + 12.
-            return (NativeHandle*)(*(int*)((byte*)p + StringArrayDataOffset) + nIndex * StringElementSize);
+            return (CString*)(*(int*)((byte*)p + StringArrayDataOffset) + nIndex * StringElementSize);
         }
         AfxThrowInvalidArgException();
         return null;
@@ -144,11 +144,11 @@ internal unsafe class Module1
         return SendMessageA(*(HWND__**)((byte*)p + WindowHandleOffset), message, wParam, lParam);
     }
 
-    internal static NativeHandle* GetStringArrayItem(CStringArray* p, int nIndex)
+    internal static CString* GetStringArrayItem(CStringArray* p, int nIndex)
     {
         if (nIndex >= 0 && nIndex < *(int*)((byte*)p + StringArraySizeOffset))
         {
-            return (NativeHandle*)(*(int*)((byte*)p + StringArrayDataOffset) + nIndex * StringElementSize);
+            return (CString*)(*(int*)((byte*)p + StringArrayDataOffset) + nIndex * StringElementSize);
         }
         AfxThrowInvalidArgException();
         return null;
@@ -177,7 +177,7 @@ internal unsafe class Module1
         return p;
     }
 
-    internal static int AddStringArrayElement(CStringArray* p, NativeHandle* newElement)
+    internal static int AddStringArrayElement(CStringArray* p, CString* newElement)
     {
         // Writing at the current size appends one element and grows the array. The returned index
         // is that of the new element.
@@ -221,12 +221,12 @@ internal unsafe class Module1
         return *(HICON__**)((byte*)p + DialogIconOffset);
     }
 
-    internal static bool StringsEqual(NativeHandle* str1, NativeHandle* str2)
+    internal static bool StringsEqual(CString* str1, CString* str2)
     {
         return StringCompare(str1, GetStringPointer((SimpleStringBase*)str2)) == 0;
     }
 
-    internal static bool StringEqualsSz(NativeHandle* str1, sbyte* psz2)
+    internal static bool StringEqualsSz(CString* str1, sbyte* psz2)
     {
         return StringCompare(str1, psz2) == 0;
     }

@@ -25,7 +25,7 @@ namespace NativeInterop
     internal struct CStringArray { }
     // A CString: the 32-bit address of its text
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct NativeHandle { }
+    internal struct CString { }
     internal struct SimpleStringBase { }
 
     // The program's own types

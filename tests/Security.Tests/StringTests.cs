@@ -6,13 +6,13 @@ public unsafe class StringTests
 {
     // Stands in for the CString constructor that the program calls
     [DllImport("mfc140.dll")]
-    private static extern void ConstructString(NativeHandle* str, sbyte* psz);
+    private static extern void ConstructString(CString* str, sbyte* psz);
 
     [Fact]
     public void StringListAddsReadsAndCompares()
     {
         CStringArray list = default;
-        NativeHandle alpha, beta;
+        CString alpha, beta;
         ConstructString(&alpha, FolderTests.Sz("alpha"));
         ConstructString(&beta, FolderTests.Sz("beta"));
 

@@ -41,7 +41,7 @@ internal static unsafe class Program
         }
         int count = Module1.GetStringArrayCount(&names);
         Module1.SetProgressRange(bar, 0, (short)count);
-        Console.WriteLine("GetStringArrayCount: " + count + ", StepProgress: " + Module1.StepProgress(bar, 1));
+        Console.WriteLine("GetStringArrayCount: " + count + ", SetProgressStep: " + Module1.SetProgressStep(bar, 1));
 
         int ready = 0;
         for (int i = 0; i < count; i++)
@@ -50,7 +50,7 @@ internal static unsafe class Program
             string path = args[0] + "\\" + new string(Module1.GetStringPointer((SimpleStringBase*)name));
             bool made = Module1.EnsureParentDirectory(Sz(path));
             ready += made ? 1 : 0;
-            Console.WriteLine("EnsureParentDirectory " + path + ": " + made + ", GetProgressPos: " + Module1.GetProgressPos(bar));
+            Console.WriteLine("EnsureParentDirectory " + path + ": " + made + ", StepProgress: " + Module1.StepProgress(bar));
         }
 
         Module1.SetCheckState(box, 1);

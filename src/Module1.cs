@@ -129,7 +129,7 @@ internal unsafe class Module1
         return CreateDirectoryA(lpPathName, lpSecurityAttributes);
     }
 
-    internal static int GetProgressPos(CProgressCtrl* p)
+    internal static int StepProgress(CProgressCtrl* p)
     {
         return SendMessageA(*(HWND__**)((byte*)p + WindowHandleOffset), PBM_STEPIT, 0u, 0);
     }
@@ -154,7 +154,7 @@ internal unsafe class Module1
         return null;
     }
 
-    internal static int StepProgress(CProgressCtrl* p, int nStep)
+    internal static int SetProgressStep(CProgressCtrl* p, int nStep)
     {
         return SendMessageA(*(HWND__**)((byte*)p + WindowHandleOffset), PBM_SETSTEP, (uint)nStep, 0);
     }

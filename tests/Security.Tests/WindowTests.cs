@@ -21,13 +21,13 @@ public unsafe class WindowTests
         CProgressCtrl bar = default;
         Module1.DDX_Control(null, 1001, (CWnd*)&bar);
         Module1.SetProgressRange(&bar, 10, 50);
-        Assert.Equal(10, Module1.StepProgress(&bar, 5));
+        Assert.Equal(10, Module1.SetProgressStep(&bar, 5));
         Assert.Equal(0, Module1.SetProgressPos(&bar, 20));
-        Assert.Equal(20, Module1.GetProgressPos(&bar));
+        Assert.Equal(20, Module1.StepProgress(&bar));
         Assert.Equal(25, Module1.SetProgressPos(&bar, 99));
         // Held at the maximum, then past it the bar starts over from the minimum
-        Assert.Equal(50, Module1.GetProgressPos(&bar));
-        Assert.Equal(10, Module1.GetProgressPos(&bar));
+        Assert.Equal(50, Module1.StepProgress(&bar));
+        Assert.Equal(10, Module1.StepProgress(&bar));
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 using NativeInterop;
@@ -101,7 +100,7 @@ internal unsafe class Module1
 
     internal static uint GetErrorCode(CMUException* p)
     {
-        return (uint)(*(int*)((byte*)p + ErrorCodeOffset));
+        return *(uint*)((byte*)p + ErrorCodeOffset);
     }
 
     internal static CDataExporter* AsDataExporter(CDataExporter* p)
@@ -316,9 +315,8 @@ internal unsafe class Module1
     {
         // Copies the path so the file name can be cut off without changing the caller's string.
         sbyte* folder = _strdup(szFilePath);
-        bool result;
+        bool result = false;
         sbyte* lastSeparator = strrchr(folder, '\\');
-        result = false;
         // A path with no backslash yields false, and nothing is created.
         if (lastSeparator != null)
         {
